@@ -3,6 +3,17 @@ using System.Collections.Generic;
 
 namespace LycansMods.Shared
 {
+    /// <summary>Ce qu'une regle de <see cref="CanMoveRules"/> peut decider.</summary>
+    public enum CanMoveDecision
+    {
+        /// <summary>Rien de decide : la regle du dessous, ou le code original, s'applique.</summary>
+        ClientDecides,
+        /// <summary>Le joueur ne peut pas bouger.</summary>
+        ForceFalse,
+        /// <summary>Le joueur peut bouger.</summary>
+        ForceTrue,
+    }
+
     /// <summary>
     /// Regles de PlayerController.IsCanMove : tout mod passe par ce registre,
     /// qui se replie sur le code original quand aucune regle ne decide.

@@ -5,6 +5,15 @@ using UnityEngine;
 namespace LycansMods.Shared
 {
     /// <summary>
+    /// Role etendu d'un joueur. Les roles passent d'un mod a l'autre en int :
+    /// le mod de roles definit les suivants, ce code ne nomme que None.
+    /// </summary>
+    public enum ExtendedRole
+    {
+        None,
+    }
+
+    /// <summary>
     /// Roles etendus : le mod de roles publie son implementation via AppDomain,
     /// les autres mods la lisent ici.
     /// </summary>

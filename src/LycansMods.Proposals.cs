@@ -4,6 +4,17 @@ using System.Collections.Generic;
 namespace LycansMods.Shared
 {
     /// <summary>
+    /// État d'une proposition ; passe d'un mod à l'autre en int.
+    /// </summary>
+    public enum ProposalStatus
+    {
+        PendingHost,
+        Voting,
+        Accepted,
+        Rejected,
+    }
+
+    /// <summary>
     /// Soumissions RPC d'un mod client vers le conseil (mod_council implémente ces
     /// accès côté hôte). Les champs sont identifiés par un discriminant entier
     /// stable.

@@ -2,6 +2,15 @@ using System;
 
 namespace LycansMods.Shared
 {
+    // Type d'une option, rangé en int dans le tableau brut.
+    public enum ModConfigFieldType
+    {
+        Bool,
+        Int,
+        Float,
+        Choice,
+    }
+
     // Une option d'un mod : {label, type (int), get, set, min, max, description, options}.
     public sealed class ModConfigField
     {
