@@ -241,7 +241,7 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component
+    public class Transform : Component, IEnumerable
     {
         internal readonly List<Transform> children = new List<Transform>();
 
@@ -270,6 +270,9 @@ namespace UnityEngine
         }
 
         public int GetSiblingIndex() => parent == null ? 0 : parent.children.IndexOf(this);
+
+        /// <summary>The children, in sibling order.</summary>
+        public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         /// <summary>Child by name, or by a path of names parted by '/'.</summary>
         public Transform Find(string path)
