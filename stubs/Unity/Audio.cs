@@ -49,9 +49,9 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>Already complete when it is returned: requests here run at once.</summary>
     public class AsyncOperation
     {
-        public bool isDone => true;
     }
 }
 
@@ -81,8 +81,7 @@ namespace UnityEngine.Networking
             InProgress,
             Success,
             ConnectionError,
-            ProtocolError,
-            DataProcessingError,
+            DataProcessingError = 4,
         }
 
         internal string uri;

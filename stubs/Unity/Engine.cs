@@ -76,7 +76,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None,
         UpArrow,
         DownArrow,
         RightArrow,
@@ -112,7 +111,6 @@ namespace UnityEngine
     {
         None,
         Locked,
-        Confined,
     }
 
     public static class Cursor
@@ -160,10 +158,7 @@ namespace UnityEngine
 
     public enum CameraClearFlags
     {
-        Skybox = 1,
         SolidColor = 2,
-        Depth = 3,
-        Nothing = 4,
     }
 
     public sealed class Camera : Behaviour

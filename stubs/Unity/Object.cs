@@ -151,8 +151,6 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
 
-        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-
         internal void Activate()
         {
             if (!_awoken)
@@ -268,8 +266,6 @@ namespace UnityEngine
             parent.children.Remove(this);
             parent.children.Insert(Math.Max(0, Math.Min(index, parent.children.Count)), this);
         }
-
-        public int GetSiblingIndex() => parent == null ? 0 : parent.children.IndexOf(this);
 
         /// <summary>The children, in sibling order.</summary>
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();

@@ -98,11 +98,7 @@ namespace UnityEngine.UI
     {
         public enum AspectMode
         {
-            None,
-            WidthControlsHeight,
-            HeightControlsWidth,
-            FitInParent,
-            EnvelopeParent,
+            EnvelopeParent = 4,
         }
 
         public AspectMode aspectMode { get; set; }
