@@ -14,30 +14,26 @@ namespace On
 
         internal static void RunAwake(global::GameManager self, orig_Awake original)
         {
-            orig_Awake chain = original;
-            if (Awake != null)
-            {
-                foreach (hook_Awake hook in Awake.GetInvocationList())
-                {
-                    orig_Awake inner = chain;
-                    chain = s => hook(inner, s);
-                }
-            }
-            chain(self);
+            Chain(Awake, original, (hook, inner) => s => ((hook_Awake)hook)(inner, s))(self);
         }
 
         internal static void RunSpawned(global::GameManager self, orig_Spawned original)
         {
-            orig_Spawned chain = original;
-            if (Spawned != null)
+            Chain(Spawned, original, (hook, inner) => s => ((hook_Spawned)hook)(inner, s))(self);
+        }
+
+        /// <summary>Each hook, in the order added, wraps the chain built so far.</summary>
+        private static T Chain<T>(System.Delegate hooks, T original, System.Func<System.Delegate, T, T> wrap)
+        {
+            T chain = original;
+            if (hooks != null)
             {
-                foreach (hook_Spawned hook in Spawned.GetInvocationList())
+                foreach (System.Delegate hook in hooks.GetInvocationList())
                 {
-                    orig_Spawned inner = chain;
-                    chain = s => hook(inner, s);
+                    chain = wrap(hook, chain);
                 }
             }
-            chain(self);
+            return chain;
         }
     }
 }
