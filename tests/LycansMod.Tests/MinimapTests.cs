@@ -173,6 +173,29 @@ namespace LycansMod.Tests
         }
 
         [Fact]
+        public void AfterTheGameUiIsDestroyedTheMinimapIsRebuiltWholeAndHidden()
+        {
+            Start(devMode: true);
+            Cursor.visible = false;
+            Cursor.lockState = CursorLockMode.Locked;
+            Press(KeyCode.F8);
+            Object.Destroy(World.Game.gameUI.gameObject);
+            World.Game.gameUI = new GameObject("GameUI", typeof(RectTransform)).AddComponent<GameUI>();
+            Frame();
+
+            Press(KeyCode.F7);
+            Transform panel = World.Game.gameUI.transform.Find("LycansDuckMinimapPanel");
+            Assert.True(panel.gameObject.activeSelf);
+            Assert.Equal(512, MinimapCamera.targetTexture.width);
+            Press(KeyCode.F7);
+            Assert.False(panel.gameObject.activeSelf);
+            Assert.Equal((false, CursorLockMode.Locked), (Cursor.visible, Cursor.lockState));
+
+            Press(KeyCode.F8, 1f);
+            Assert.Equal(6, panel.Find("ZonesOverlay").Cast<Transform>().Count(zone => zone.gameObject.activeSelf));
+        }
+
+        [Fact]
         public void IsInsideNamedZoneTestsTheNamedZoneOfTheCurrentMap()
         {
             Start(devMode: false);

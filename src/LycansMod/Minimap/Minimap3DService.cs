@@ -286,7 +286,7 @@ namespace LycansMod.Minimap
 
         public void Toggle()
         {
-            // While the game UI is missing, the press is dropped and visibility stays unchanged.
+            // While the game UI is missing, the press is dropped and the minimap stays hidden.
             if (!EnsureInitialized())
             {
                 return;
@@ -470,7 +470,8 @@ namespace LycansMod.Minimap
 
         /// <summary>
         /// Leave fullscreen and restore the cursor first, because SetFullscreen does nothing once
-        /// _panelRect is null. The texture is detached from the camera before it is released. After
+        /// _panelRect is null; the fullscreen flag and zone visuals are cleared even when the panel
+        /// went with its UI. The texture is detached from the camera before it is released. After
         /// this, _instance still points here, and the next EnsureInitialized rebuilds everything.
         /// </summary>
         public void Dispose()
@@ -508,13 +509,16 @@ namespace LycansMod.Minimap
                 _rawImage = null;
                 _viewportAspectFitter = null;
                 _coordsText = null;
-                _zoneVisuals.Clear();
             }
+
+            _isFullscreen = false;
+            _zoneVisuals.Clear();
         }
 
         /// <summary>
         /// If any of the four pieces is missing, for example when the panel was destroyed along
-        /// with its parent UI, the whole panel and camera are built again.
+        /// with its parent UI, what is left goes through Dispose and the whole panel and camera
+        /// are built again, hidden and windowed.
         /// </summary>
         private bool EnsureInitialized()
         {
@@ -522,6 +526,7 @@ namespace LycansMod.Minimap
             {
                 return true;
             }
+            Dispose();
             return TryInitialize();
         }
 
