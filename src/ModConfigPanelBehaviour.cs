@@ -201,8 +201,13 @@ namespace LycansMods.Shared
             GUILayout.Label("<b>" + section.ModName + "</b>", RichLabel);
             GUILayout.EndHorizontal();
             // SetEnabled is null for info sections, so toggling them does nothing and the checkbox
-            // snaps back next frame since GetEnabled always returns true.
-            if (newEnabled != enabled) section.SetEnabled?.Invoke(newEnabled);
+            // snaps back next frame since GetEnabled always returns true. A player who is not the
+            // host proposes the change to the council, 0/1 as a bool field, and it snaps back too.
+            if (newEnabled != enabled && section.SetEnabled != null)
+            {
+                if (IsHost()) section.SetEnabled(newEnabled);
+                else ModProposals.Submit(section.ModName, ModProposals.EnabledField, enabled ? 1f : 0f, newEnabled ? 1f : 0f);
+            }
             if (!newEnabled)
             {
                 GUILayout.Label("Mod désactivé.");

@@ -100,7 +100,7 @@ namespace LycansMod.Tests
         {
             var calls = new List<string>();
             ModProposals.PublishImplementation(
-                (mod, field, oldValue, newValue) => calls.Add("submit " + (mod == ModProposals.Hash("Lycans Example")) + " " + (field == ModProposals.Hash("Flag")) + " " + oldValue + " " + newValue),
+                (mod, field, oldValue, newValue) => calls.Add("submit " + (mod == ModProposals.Hash("Lycans Example")) + " " + (field == ModProposals.Hash("Flag") ? "Flag" : field == ModProposals.Hash(ModProposals.EnabledField) ? "Activé" : "?") + " " + oldValue + " " + newValue),
                 (slot, yes) => calls.Add("vote " + slot + " " + yes),
                 (slot, yes) => calls.Add("decide " + slot + " " + yes),
                 slot => calls.Add("close " + slot),
@@ -119,6 +119,9 @@ namespace LycansMod.Tests
             EngineLoop.Click(Control("toggle on \"\"", 1));
             Frame();
             Assert.True(Host.World.ExampleFlag);
+            Click("toggle on \"\"");
+            Assert.True(Host.World.ExampleEnabled);
+            Assert.DoesNotContain("Mod désactivé.", Frame());
 
             Click("\"Conseil\"");
             string gui = Frame();
@@ -136,7 +139,7 @@ namespace LycansMod.Tests
             Click("\"Ouvrir le vote\"");
             Click("\"Rejeter\"");
             Click("\"Clôturer le vote\"");
-            Assert.Equal(new[] { "submit True True 1 0", "vote 2 False", "decide 1 True", "decide 1 False", "close 2" }, calls);
+            Assert.Equal(new[] { "submit True Flag 1 0", "submit True Activé 1 0", "vote 2 False", "decide 1 True", "decide 1 False", "close 2" }, calls);
         }
 
         [Fact]
