@@ -206,7 +206,7 @@ namespace LycansMods.Shared
             if (newEnabled != enabled && section.SetEnabled != null)
             {
                 if (IsHost()) section.SetEnabled(newEnabled);
-                else ModProposals.Submit(section.ModName, ModProposals.EnabledField, enabled ? 1f : 0f, newEnabled ? 1f : 0f);
+                else ModProposals.Submit(section.ModName, ModProposals.EnabledField, ToRaw(ModConfigFieldType.Bool, enabled), ToRaw(ModConfigFieldType.Bool, newEnabled));
             }
             if (!newEnabled)
             {
