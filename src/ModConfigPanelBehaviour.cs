@@ -230,6 +230,12 @@ namespace LycansMods.Shared
         /// </summary>
         private static GUIStyle RichLabel => _richLabel ?? (_richLabel = new GUIStyle(GUI.skin.label) { richText = true, wordWrap = true });
 
+        /// <summary>
+        /// A player's value for a field while the mouse still holds its control, by mod and label:
+        /// a dragged slider shows it, and it becomes one proposal once the mouse is let go.
+        /// </summary>
+        private static readonly System.Collections.Generic.Dictionary<string, object> _drafts = new System.Collections.Generic.Dictionary<string, object>();
+
         private static void DrawField(string modName, ModConfigField field)
         {
             GUILayout.BeginHorizontal();
@@ -240,6 +246,8 @@ namespace LycansMods.Shared
             // value is boxed, so object.Equals below compares contents; an unmoved slider yields
             // the same int or float and sends nothing.
             object original = value;
+            string draftKey = modName + "/" + field.Label;
+            if (_drafts.TryGetValue(draftKey, out object draft)) value = draft;
 
             switch (field.Type)
             {
@@ -273,10 +281,12 @@ namespace LycansMods.Shared
             }
             GUILayout.EndHorizontal();
 
-            if (object.Equals(value, original)) return;             // rien si inchangé
+            if (object.Equals(value, original)) { _drafts.Remove(draftKey); return; } // rien si inchangé
             if (IsHost()) { field.Set(value); return; }             // hôte : direct
 
-            // Joueur : proposition au Conseil.
+            // Joueur : proposition au Conseil, une seule par glissement, quand la souris est lâchée.
+            if (GUIUtility.hotControl != 0) { _drafts[draftKey] = value; return; }
+            _drafts.Remove(draftKey);
             float newRaw = ToRaw(field.Type, value);
             // Proposals carry old and new values as floats: bool as 0/1, ints and choice indices
             // as whole numbers.

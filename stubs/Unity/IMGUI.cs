@@ -1,4 +1,5 @@
-// Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin, GUILayoutOption).
+// Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIUtility, GUIStyle, GUISkin,
+// GUILayoutOption).
 // Nothing is drawn: each control writes one line of text into the frame's text, and each
 // interactive control gets a number in draw order, by which the host clicks it or sets its value
 // for the next frame (EngineLoop.Click, EngineLoop.Set).
@@ -27,6 +28,8 @@ namespace UnityEngine
 
         internal static void BeginFrame()
         {
+            // A frame in which no control is given a value lets go of the mouse.
+            if (Values.Count == 0) GUIUtility.hotControl = 0;
             Text.Clear();
             _controls = 0;
         }
@@ -51,6 +54,15 @@ namespace UnityEngine
         internal static bool Clicked(int control) => Clicks.Contains(control);
 
         internal static bool TryValue(int control, out string value) => Values.TryGetValue(control, out value);
+    }
+
+    /// <summary>
+    /// The control that holds the mouse: a slider given a value holds it, as while it is dragged,
+    /// until a frame in which no control is given a value.
+    /// </summary>
+    public static class GUIUtility
+    {
+        public static int hotControl { get; set; }
     }
 
     public sealed class GUISkin
@@ -116,6 +128,7 @@ namespace UnityEngine
         {
             int control = GUI.Control("slider " + value.ToString(CultureInfo.InvariantCulture) + " (" + leftValue.ToString(CultureInfo.InvariantCulture) + ".." + rightValue.ToString(CultureInfo.InvariantCulture) + ")");
             if (!GUI.TryValue(control, out string set)) return value;
+            GUIUtility.hotControl = control;
             return Mathf.Clamp(float.Parse(set, CultureInfo.InvariantCulture), Mathf.Min(leftValue, rightValue), Mathf.Max(leftValue, rightValue));
         }
 

@@ -100,7 +100,7 @@ namespace LycansMod.Tests
         {
             var calls = new List<string>();
             ModProposals.PublishImplementation(
-                (mod, field, oldValue, newValue) => calls.Add("submit " + (mod == ModProposals.Hash("Lycans Example")) + " " + (field == ModProposals.Hash("Flag") ? "Flag" : field == ModProposals.Hash(ModProposals.EnabledField) ? "Activé" : "?") + " " + oldValue + " " + newValue),
+                (mod, field, oldValue, newValue) => calls.Add("submit " + (mod == ModProposals.Hash("Lycans Example")) + " " + (field == ModProposals.Hash("Flag") ? "Flag" : field == ModProposals.Hash("Count") ? "Count" : field == ModProposals.Hash(ModProposals.EnabledField) ? "Activé" : "?") + " " + oldValue + " " + newValue),
                 (slot, yes) => calls.Add("vote " + slot + " " + yes),
                 (slot, yes) => calls.Add("decide " + slot + " " + yes),
                 slot => calls.Add("close " + slot),
@@ -122,6 +122,13 @@ namespace LycansMod.Tests
             Click("toggle on \"\"");
             Assert.True(Host.World.ExampleEnabled);
             Assert.DoesNotContain("Mod désactivé.", Frame());
+            foreach (string dragged in new[] { "4", "5", "6" })
+            {
+                EngineLoop.Set(Control("(0..10)"), dragged);
+                Frame();
+            }
+            Frame();
+            Assert.Equal(3, Host.World.ExampleCount);
 
             Click("\"Conseil\"");
             string gui = Frame();
@@ -139,7 +146,7 @@ namespace LycansMod.Tests
             Click("\"Ouvrir le vote\"");
             Click("\"Rejeter\"");
             Click("\"Clôturer le vote\"");
-            Assert.Equal(new[] { "submit True Flag 1 0", "submit True Activé 1 0", "vote 2 False", "decide 1 True", "decide 1 False", "close 2" }, calls);
+            Assert.Equal(new[] { "submit True Flag 1 0", "submit True Activé 1 0", "submit True Count 3 6", "vote 2 False", "decide 1 True", "decide 1 False", "close 2" }, calls);
         }
 
         [Fact]
