@@ -180,7 +180,10 @@ namespace LycansMod.Tests
             Cursor.lockState = CursorLockMode.Locked;
             Press(KeyCode.F8);
             Object.Destroy(World.Game.gameUI.gameObject);
-            World.Game.gameUI = new GameObject("GameUI", typeof(RectTransform)).AddComponent<GameUI>();
+            // The new UI fills the screen, as the game's does.
+            RectTransform ui = (RectTransform)new GameObject("GameUI", typeof(RectTransform)).transform;
+            (ui.anchorMin, ui.anchorMax, ui.sizeDelta) = (Vector2.zero, Vector2.one, Vector2.zero);
+            World.Game.gameUI = ui.gameObject.AddComponent<GameUI>();
             Frame();
 
             Press(KeyCode.F7);

@@ -1167,6 +1167,9 @@ namespace LycansMod.Minimap
             {
                 return;
             }
+            // The camera image envelops the overlay at the camera's aspect and overflows it on one
+            // axis, so world points map onto the image's size, centred on the overlay.
+            Rect imageRect = new Rect(0f, 0f, Mathf.Max(overlayRect.width, overlayRect.height * _camera.aspect), Mathf.Max(overlayRect.height, overlayRect.width / _camera.aspect));
 
             List<int> priorityOrder = new List<int>(zones.Length);
             for (int i = 0; i < zones.Length; i++)
@@ -1213,7 +1216,7 @@ namespace LycansMod.Minimap
                 Vector2 centerWorldXZ = ComputePolygonCentroid(zones[zoneIndex].PolygonXZ);
                 // The root sits at the vertex average. Edges and fill are placed relative to it,
                 // so the label anchored on the root ends up above that point.
-                Vector2 centerLocal = WorldToOverlayLocal(centerWorldXZ, _camera.transform.position, overlayRect, halfWidth, halfHeight);
+                Vector2 centerLocal = WorldToOverlayLocal(centerWorldXZ, _camera.transform.position, imageRect, halfWidth, halfHeight);
                 visual.Root.anchoredPosition = centerLocal;
                 visual.Root.SetSiblingIndex(order);
 
@@ -1231,8 +1234,8 @@ namespace LycansMod.Minimap
                     int next = (i + 1) % pointCount;
                     Vector2 fromWorld = zones[zoneIndex].PolygonXZ[i];
                     Vector2 toWorld = zones[zoneIndex].PolygonXZ[next];
-                    Vector2 fromLocal = WorldToOverlayLocal(fromWorld, _camera.transform.position, overlayRect, halfWidth, halfHeight);
-                    Vector2 toLocal = WorldToOverlayLocal(toWorld, _camera.transform.position, overlayRect, halfWidth, halfHeight);
+                    Vector2 fromLocal = WorldToOverlayLocal(fromWorld, _camera.transform.position, imageRect, halfWidth, halfHeight);
+                    Vector2 toLocal = WorldToOverlayLocal(toWorld, _camera.transform.position, imageRect, halfWidth, halfHeight);
                     Vector2 fromRel = fromLocal - centerLocal;
                     Vector2 toRel = toLocal - centerLocal;
 
