@@ -12,10 +12,11 @@ namespace LycansMods.Shared
 
         /// <summary>
         /// Assembly.Location can be empty for assemblies loaded from bytes, leaving no usable
-        /// directory.
+        /// directory; it is not handed to GetDirectoryName then, which throws on Mono.
         /// </summary>
         public static string ModDirectory
-            => Path.GetDirectoryName(typeof(ModFiles).Assembly.Location) ?? BepInEx.Paths.PluginPath;
+            => typeof(ModFiles).Assembly.Location.Length == 0 ? BepInEx.Paths.PluginPath
+                : Path.GetDirectoryName(typeof(ModFiles).Assembly.Location) ?? BepInEx.Paths.PluginPath;
 
         public static string Resolve(string relativePath)
         {
