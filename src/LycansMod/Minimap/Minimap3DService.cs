@@ -424,8 +424,7 @@ namespace LycansMod.Minimap
             {
                 if (_mode == MinimapMode.Player)
                 {
-                    string zoneOnly = ResolveZoneName(p);
-                    _coordsText.text = "Zone: " + zoneOnly;
+                    _coordsText.text = "Zone: " + ResolveZoneName(p);
                 }
                 else
                 {
@@ -1049,7 +1048,7 @@ namespace LycansMod.Minimap
                 // dividing by zero.
                 int fullscreenWidth = Mathf.Max(
                     640,
-                    Mathf.RoundToInt(FullscreenRenderTextureHeight * ((float)Screen.width / (float)Mathf.Max(1, Screen.height))));
+                    Mathf.RoundToInt(FullscreenRenderTextureHeight * ((float)Screen.width / Mathf.Max(1, Screen.height))));
                 RecreateRenderTexture(fullscreenWidth, FullscreenRenderTextureHeight);
 
                 _isFullscreen = true;
@@ -1153,9 +1152,8 @@ namespace LycansMod.Minimap
             HashSet<string> updatedKeys = new HashSet<string>();
 
             // halfHeight is the orthographic size; halfWidth scales it by the camera aspect.
-            float orthoSize = _camera.orthographicSize;
-            float halfHeight = orthoSize;
-            float halfWidth = orthoSize * _camera.aspect;
+            float halfHeight = _camera.orthographicSize;
+            float halfWidth = halfHeight * _camera.aspect;
             if (halfHeight <= 0f || halfWidth <= 0f)
             {
                 return;
