@@ -263,7 +263,7 @@ namespace LycansMod.Minimap
         private const float Map2DefaultAngle = 90f;
         private const KeyCode DebugZonesToggleKey = KeyCode.F6;
         private float _followHeight = FollowHeight;
-        private float _cameraPitch = 90f;
+        private float _cameraPitch = MaxAngle;
         private Vector2 _panOffset = Vector2.zero;
         private float _manualZoomOffset = 0f;
         /// <summary>
